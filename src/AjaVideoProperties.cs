@@ -318,7 +318,7 @@ namespace CalsaVel.RaldaVo.Aja
 			myRecordEngageDelayBox.Minimum     = 0;
 			myRecordEngageDelayBox.Maximum     = 15;
 			myRecordEngageDelayBox.DecimalPlaces = 1;
-			myRecordEngageDelayBox.Increment     = (decimal) 0.5;
+			myRecordEngageDelayBox.Increment     = 0.5m;
 		}
 		
 		public void InitSourceType(AjaSourceType sourceType)
@@ -626,12 +626,12 @@ namespace CalsaVel.RaldaVo.Aja
 		{
 			if (mySettings != null)
 			{
-				mySettings.EndNotifications((IMessageRecipient) this);
+				mySettings.EndNotifications(this);
 			}
 			mySettings = pUnk as Settings;
 			if (mySettings != null)
 			{
-				mySettings.BeginNotifications((IMessageRecipient) this);
+				mySettings.BeginNotifications(this);
 			}
 		}
 		
